@@ -1,0 +1,11 @@
+using System;
+
+namespace Tortevio.Savable
+{
+    public class SavableIDAttribute : Attribute
+    {
+        public SavableIDAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Tortevio.Savable
+{
+    public static class SavableOptions
+    {
+        public static ISavableCallback SavableCallback { get; set; }
+    }
+}

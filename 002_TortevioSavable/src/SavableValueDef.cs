@@ -1,0 +1,35 @@
+namespace Tortevio.Savable
+{
+    public class SavableValueDef : Savable<SavableValueDef>
+    {
+        [System.Xml.Serialization.XmlAttribute]
+        public long ID { get; set; }
+
+        [System.Xml.Serialization.XmlAttribute]
+        public string Description { get; set; } = "";
+        [System.Xml.Serialization.XmlAttribute]
+        public bool ShowTitle { get; set; } = true;
+        [System.Xml.Serialization.XmlAttribute]
+        public string ValidatorText { get; set; } = null;
+        [System.Xml.Serialization.XmlAttribute]
+        public bool Required { get; set; } = false;
+        [System.Xml.Serialization.XmlAttribute]
+        public int Style { get; set; }
+
+        /// <summary>
+        /// ID is not copied, so a clone starts with ID 0.
+        /// </summary>
+        public override SavableValueDef Clone(ISavable parent)
+        {
+            return new SavableValueDef()
+            {
+                Parent = parent,
+                Description = this.Description,
+                Required = this.Required,
+                ShowTitle = this.ShowTitle,
+                Style = this.Style,
+                ValidatorText = this.ValidatorText
+            };
+        }
+    }
+}
