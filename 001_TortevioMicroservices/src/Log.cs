@@ -1,4 +1,5 @@
 using Serilog;
+using System;
 
 namespace Tortevio.Microservices
 {

@@ -1,4 +1,3 @@
-using Tortevio.Savable.DataModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,6 @@
+namespace Tortevio.Microservices
+{
+    public class HealthCheckButton
+    {
+    }
+}
