@@ -56,7 +56,7 @@ namespace Exposer.Logging.Models
             double dblSByte = bytes;
             // i stops at the last suffix, so petabyte-sized values show as large TB numbers rather
             // than indexing past the array.
-            for (i = 0; i < Suffix.Length && bytes >= 1024; i++, bytes /= 1024)
+            for (i = 0; i < Suffix.Length - 1 && bytes >= 1024; i++, bytes /= 1024)
             {
                 // dblSByte keeps the fraction from the last step, while bytes is integer-divided
                 // to drive the loop.
