@@ -28,7 +28,7 @@ namespace Tortevio.Savable
                     {
                         try
                         {
-                            result = type.GetMethod("Clone", new[] { type }).Invoke(obj, new object[] { parent });
+                            result = type.GetMethod("Clone", new[] { typeof(ISavable) }).Invoke(obj, new object[] { parent });
                         }
                         catch (Exception e)
                         {

@@ -34,8 +34,8 @@ namespace Tortevio.Savable
 
             ObjectLinkDefByType.Add(result.Type, result);
             ObjectLinkDefByName.Add(result.ShortName, result);
-            if (type.IsAssignableFrom(typeof(ISavableSetting)))
-                result.Fields.Add("-", type.GetField("Data"));
+            if (typeof(ISavableSetting).IsAssignableFrom(type))
+                result.Fields.Add("-", type.GetProperty("Data"));
             foreach (var item in fis)
             {
                 var ca2 = item.GetCustomAttribute<SavableIDAttribute>();

@@ -16,14 +16,12 @@ namespace Tortevio.Savable
         [System.Xml.Serialization.XmlAttribute]
         public int Style { get; set; }
 
-        /// <summary>
-        /// ID is not copied, so a clone starts with ID 0.
-        /// </summary>
         public override SavableValueDef Clone(ISavable parent)
         {
             return new SavableValueDef()
             {
                 Parent = parent,
+                ID = this.ID,
                 Description = this.Description,
                 Required = this.Required,
                 ShowTitle = this.ShowTitle,

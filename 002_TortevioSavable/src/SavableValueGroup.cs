@@ -12,8 +12,7 @@ namespace Tortevio.Savable
         public override SavableValueGroup Clone(ISavable parent)
         {
             var clone = new SavableValueGroup() { ID = ID, Name = Name };
-            // The values are cloned with the outer parent rather than with the new group.
-            clone.Values = Values?.Clone(parent);
+            clone.Values = Values?.Clone(clone);
             clone.Parent = parent;
             return clone;
         }

@@ -5,14 +5,14 @@ namespace Tortevio.Savable
         public SavableValueDefs Definitions { get; set; }
 
         /// <summary>
-        /// Groups are parented to the new collection, but the definitions are parented to the outer
-        /// parent. The collection's own parent is not set.
+        /// Groups and definitions are parented to the new collection.
         /// </summary>
         public override SavableValueGroups Clone(ISavable parent)
         {
             var clone = new SavableValueGroups();
             foreach (var group in this) clone.Add(group.Clone(clone));
-            clone.Definitions = Definitions?.Clone(parent);
+            clone.Definitions = Definitions?.Clone(clone);
+            clone.Parent = parent;
             return clone;
         }
     }
