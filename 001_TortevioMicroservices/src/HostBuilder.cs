@@ -277,7 +277,7 @@ namespace Tortevio.Microservices
             if (HealthCheckResponse != null)
                 services.AddSingleton<IHealthCheckResponse>(HealthCheckResponse);
             else
-                services.AddSingleton<IHealthCheckResponse>(new HealthCheckResponse {ApplicationName = Assembly.GetCallingAssembly().GetName().Name, ApplicationVersion = Assembly.GetCallingAssembly().GetName().Version.ToString()});
+                services.AddSingleton<IHealthCheckResponse>(new HealthCheckResponse {ApplicationName = Assembly.GetEntryAssembly().GetName().Name, ApplicationVersion = Assembly.GetEntryAssembly().GetName().Version.ToString()});
             
             if (!string.IsNullOrEmpty(OpenAPIUIRoute))
                 services.AddSwaggerGen(c =>
