@@ -296,6 +296,7 @@ namespace Tortevio.Savable
                                 catch (Exception)
                                 {
                                     value = r.ReadInnerXml();
+                                    r.ReadEndElement();
                                 }
                                 if (value.Contains("<")) value = value.Replace("<boolean>", "").Replace("</boolean>", "");
                                 Add(new SavableSetting(){ ID = key, Data = Convert.ToBoolean(value) });

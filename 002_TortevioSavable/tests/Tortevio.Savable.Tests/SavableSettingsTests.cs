@@ -154,6 +154,7 @@ namespace Tortevio.Savable.Tests
             Assert.Equal("<FlashInfo><FlashVars>a</FlashVars></FlashInfo>", settings["Flash"]);
             Assert.Null(settings["Gone"]);
             Assert.Equal(new object[] { "XMLHashtable.ReadXml: Unable to find type 'Other.Missing'." }, SavableSettings.GetUpgradeWarnings().Cast<object>());
+            Assert.Equal(new object[] { true, "x" }, ReadXml("<SavableSettings><i k=\"Muted\" t=\"System.Boolean\"><boolean>true</boolean></i><i k=\"After\">x</i></SavableSettings>").Values.Cast<object>());
         }
 
         [Fact]
