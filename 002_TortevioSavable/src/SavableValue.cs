@@ -126,7 +126,7 @@ namespace Tortevio.Savable
                         break;
                     case "Name":
                         reader.Read();
-                        result.Name = reader.Value.ToString();
+                        result.Name = reader.Value?.ToString();
                         break;
                     case "Type":
                         reader.Read();

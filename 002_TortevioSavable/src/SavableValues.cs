@@ -78,6 +78,7 @@ namespace Tortevio.Savable
                 foreach (var serialized in serializeds)
                     Add(SavableValue.Create(serialized));
             }
+            mainReader.Read();
         }
 
         /// <summary>

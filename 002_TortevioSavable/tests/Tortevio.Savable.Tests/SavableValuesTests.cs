@@ -21,6 +21,7 @@ namespace Tortevio.Savable.Tests
             var values = new SavableValues();
             values.Add(new Node { ID = 1, Name = "top", Value = "T", Children = { child } });
             values.Add(new Text { ID = 4, Name = "text", Value = "plain" });
+            values.Add(new Text { ID = 5, Value = "nameless" });
             return values;
         }
 
@@ -61,8 +62,10 @@ namespace Tortevio.Savable.Tests
             switch (form)
             {
                 case "xml":
-                    new XmlSerializer(typeof(SavableValues)).Serialize(writer, values);
-                    back = ReadXml(writer.ToString());
+                    // A second group after the first shows the reader leaves each Values element whole.
+                    var groups = new SavableValueGroups { new SavableValueGroup { ID = 10, Values = new SavableValues { new Text { ID = 9 } } }, new SavableValueGroup { ID = 11, Values = values } };
+                    new XmlSerializer(typeof(SavableValueGroups)).Serialize(writer, groups);
+                    back = ((SavableValueGroups)new XmlSerializer(typeof(SavableValueGroups)).Deserialize(new StringReader(writer.ToString())))[1].Values;
                     break;
                 case "newtonsoft":
                     back = JsonConvert.DeserializeObject<SavableValues>(JsonConvert.SerializeObject(values));
@@ -72,7 +75,7 @@ namespace Tortevio.Savable.Tests
                     break;
             }
 
-            Assert.Equal("1 top Node=T [2 child Node=C [3 leaf Node=L]]; 4 text Text=plain", Describe(back));
+            Assert.Equal("1 top Node=T [2 child Node=C [3 leaf Node=L]]; 4 text Text=plain; 5  Text=nameless", Describe(back));
         }
 
         [Fact]
