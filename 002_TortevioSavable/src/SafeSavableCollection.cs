@@ -115,6 +115,7 @@ namespace Tortevio.Savable
                 {
                     ICloneable<T> item = (ICloneable<T>)(_enumerator.Current);
                     var cloneitem = item?.Clone(result);
+                    if (cloneitem == null) continue;
                     cloneitem.Parent = result;
                     result.Add(cloneitem);
                 }

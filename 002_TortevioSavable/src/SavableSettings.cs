@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -64,17 +65,16 @@ namespace Tortevio.Savable
             if (setting != null) Remove(setting);
         }
         /// <summary>
-        /// Throws a NullReferenceException when no setting has this key, because the lookup result
-        /// is used without a check.
+        /// When no setting has this key, the collection is only cleared.
         /// </summary>
         public void RemoveAllExcept(string Key)
         {
             var setting = this.FirstOrDefault(s => s.ID == Key);
             // The parent is set again before Clear, so the kept setting still points at this
             // collection when it is added back.
-            setting.Parent = this;
+            if (setting != null) setting.Parent = this;
             Clear();
-            Add(setting);
+            if (setting != null) Add(setting);
         }
         public void Add(string key, Object data)
         {
@@ -133,20 +133,19 @@ namespace Tortevio.Savable
                             case "System.UInt64":
                             case "System.Double":
                             case "System.Boolean":
-                                // Values are written with ToString, which uses the current
-                                // culture, so reading them back on a machine with another culture
-                                // can misparse decimals and doubles.
-                                w.WriteValue(o.Data.ToString());
+                                // Values are written in the invariant culture, so any machine
+                                // reads them back alike.
+                                w.WriteValue(Convert.ToString(o.Data, CultureInfo.InvariantCulture));
                                 break;
 
                             case "System.DateTime":
                                 // DateTime is written without milliseconds or zone, so 2024-01-02
                                 // 03:04:05.678 reads back as 03:04:05.
-                                w.WriteValue(((DateTime)o.Data).ToString("yyyy-MM-dd HH:mm:ss"));
+                                w.WriteValue(((DateTime)o.Data).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
                                 break;
 
                             // Any other type is embedded as raw XML from its own serializer; if
-                            // serialization fails the element is written empty.
+                            // serialization fails the save fails.
                             default:
                                 try
                                 {
@@ -172,8 +171,9 @@ namespace Tortevio.Savable
 
                                     w.WriteRaw(sb.ToString());
                                 }
-                                catch (Exception)
+                                catch (Exception e)
                                 {
+                                    throw new Exception("XMLHashtable.WriteXml: Unable to serialize type '" + t + "'.", e);
                                 }
                                 break;
                         }
@@ -223,8 +223,7 @@ namespace Tortevio.Savable
 
                         switch (type)
                         {
-                            // Decimals are stored back as double, so the value type changes on
-                            // reload. The wrapper tags are stripped for values that were saved as
+                            // The wrapper tags are stripped for values that were saved as
                             // serialized XML.
                             case "System.Decimal":
                                 value = r.ReadInnerXml();
@@ -236,7 +235,7 @@ namespace Tortevio.Savable
                                     value = value.Replace("<decimal>", "").Replace("</decimal>", "");
                                     if (!string.IsNullOrEmpty(value))
                                     {
-                                        Add(new SavableSetting(){ ID = key, Data = Convert.ToDouble(value) });
+                                        Add(new SavableSetting(){ ID = key, Data = Convert.ToDecimal(value, CultureInfo.InvariantCulture) });
                                     }
                                 }
                                 break;
@@ -249,17 +248,17 @@ namespace Tortevio.Savable
 
                             case "System.UInt32":
                                 value = r.ReadElementString("i");
-                                Add(new SavableSetting(){ ID = key, Data = Convert.ToUInt32(value) });
+                                Add(new SavableSetting(){ ID = key, Data = Convert.ToUInt32(value, CultureInfo.InvariantCulture) });
                                 break;
 
                             case "System.UInt64":
                                 value = r.ReadElementString("i");
-                                Add(new SavableSetting(){ ID = key, Data = Convert.ToUInt64(value) });
+                                Add(new SavableSetting(){ ID = key, Data = Convert.ToUInt64(value, CultureInfo.InvariantCulture) });
                                 break;
 
                             case "System.Double":
                                 value = r.ReadElementString("i");
-                                Add(new SavableSetting(){ ID = key, Data = Convert.ToDouble(value) });
+                                Add(new SavableSetting(){ ID = key, Data = Convert.ToDouble(value, CultureInfo.InvariantCulture) });
                                 break;
 
                             case "System.Int32":
@@ -271,18 +270,18 @@ namespace Tortevio.Savable
                                     // For this key, values above 4 are replaced with 0. A value
                                     // that is not an integer throws here, before Convert is
                                     // reached.
-                                    if (int.Parse(value) > 4)
+                                    if (int.Parse(value, CultureInfo.InvariantCulture) > 4)
                                     {
                                         value = "0";
                                     }
                                 }
                                 
-                                Add(new SavableSetting(){ ID = key, Data = Convert.ToInt32(value) });
+                                Add(new SavableSetting(){ ID = key, Data = Convert.ToInt32(value, CultureInfo.InvariantCulture) });
                                 break;
 
                             case "System.Int64":
                                 value = r.ReadElementString("i");
-                                Add(new SavableSetting(){ ID = key, Data = Convert.ToInt64(value) });
+                                Add(new SavableSetting(){ ID = key, Data = Convert.ToInt64(value, CultureInfo.InvariantCulture) });
                                 break;
 
                             case "System.Boolean":
@@ -304,7 +303,7 @@ namespace Tortevio.Savable
 
                             case "System.DateTime":
                                 value = r.ReadElementString("i");
-                                Add(new SavableSetting(){ ID = key, Data = Convert.ToDateTime(value) });
+                                Add(new SavableSetting(){ ID = key, Data = Convert.ToDateTime(value, CultureInfo.InvariantCulture) });
                                 break;
 
                             // Unknown types are resolved through the callback. Old root and
@@ -425,10 +424,8 @@ namespace Tortevio.Savable
                                         oValue = null;
                                         sr = new StringReader(value);
 
-                                        // There is no null check on the callback here, unlike the
-                                        // current-format branch, so a legacy complex value throws
-                                        // when no callback is set.
-                                        t = SavableOptions.SavableCallback.GetTypeFromString(type);
+                                        // With no callback the type stays unresolved.
+                                        t = SavableOptions.SavableCallback?.GetTypeFromString(type);
 
                                         if (t != null)
                                         {
@@ -465,7 +462,7 @@ namespace Tortevio.Savable
                                 // Adds the setting only when this key is not already present, so
                                 // the raw string added above is not followed by a second, null
                                 // entry.
-                                if (!type.StartsWith("Tortevio.") || !value.Contains("xmlns:xsi"))
+                                if (t != null || !type.StartsWith("Tortevio.") || !value.Contains("xmlns:xsi"))
                                 {
                                     if(!this.Any(s => s.ID == key))
                                         Add(new SavableSetting(){ ID = key, Data = oValue });

@@ -82,9 +82,9 @@ namespace Tortevio.Savable
             writer.WritePropertyName("Name");
             writer.WriteValue(savableValue.Name);
             writer.WritePropertyName("Type");
-            // Types in the default namespace are written by their short name; the readers add the
-            // prefix back for any name without a dot.
-            writer.WriteValue(savableValue.Type.ToString().Replace(SavableValue.DefaultFieldNamespace, ""));
+            // Types right in the default namespace are written by their short name; the readers add
+            // the prefix back for any name without a dot.
+            writer.WriteValue(savableValue.Type.Namespace + "." == SavableValue.DefaultFieldNamespace ? savableValue.Type.ToString().Substring(SavableValue.DefaultFieldNamespace.Length) : savableValue.Type.ToString());
             if (!string.IsNullOrEmpty(savableValue.Value))
             {
                 writer.WritePropertyName("Value");
@@ -103,6 +103,7 @@ namespace Tortevio.Savable
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, Newtonsoft.Json.JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null) return null;
             var savableValueSerialized = ReadJson(reader);
             var savableValue = SavableValue.Create(savableValueSerialized);
             return savableValue;
@@ -256,7 +257,7 @@ namespace Tortevio.Savable
             writer.WritePropertyName("Name");
             writer.WriteStringValue(serializedValue.Name);
             writer.WritePropertyName("Type");
-            writer.WriteStringValue(serializedValue.Type.ToString().Replace(SavableValue.DefaultFieldNamespace, ""));
+            writer.WriteStringValue(serializedValue.Type.Namespace + "." == SavableValue.DefaultFieldNamespace ? serializedValue.Type.ToString().Substring(SavableValue.DefaultFieldNamespace.Length) : serializedValue.Type.ToString());
             if (!string.IsNullOrEmpty(serializedValue.Value))
             {
                 writer.WritePropertyName("Value");

@@ -163,8 +163,8 @@ namespace Tortevio.Savable
             writer.WriteAttributeString("ID", serializedValue.ID.ToString());
             writer.WriteAttributeString("Name", serializedValue.Name);
             // Writes built-in value types in short form, e.g. "Tortevio.Savable.Values.Text"
-            // becomes "Text".
-            writer.WriteAttributeString("Type", serializedValue.Type.ToString().Replace("Tortevio.Savable.Values.", ""));
+            // becomes "Text"; types in its sub-namespaces keep their full name.
+            writer.WriteAttributeString("Type", serializedValue.Type.Namespace + "." == SavableValue.DefaultFieldNamespace ? serializedValue.Type.ToString().Substring(SavableValue.DefaultFieldNamespace.Length) : serializedValue.Type.ToString());
 
             if (!string.IsNullOrEmpty(serializedValue.Value))
             {

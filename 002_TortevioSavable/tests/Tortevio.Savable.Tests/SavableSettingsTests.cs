@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -69,6 +71,8 @@ namespace Tortevio.Savable.Tests
             settings.RemoveAllExcept("a");
             Assert.Equal(2, Assert.Single(settings).Data);
             Assert.Same(settings, settings[0].Parent);
+            settings.RemoveAllExcept("missing");
+            Assert.Empty(settings);
         }
 
         [Fact]
@@ -112,14 +116,28 @@ namespace Tortevio.Savable.Tests
         public void XmlKeepsEveryKindOfSetting()
         {
             var writer = new StringWriter();
-            new XmlSerializer(typeof(SavableSettings)).Serialize(writer, Sample());
+            // Written under a culture with another separator and calendar, read under the invariant one.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fa-IR");
+            try
+            {
+                new XmlSerializer(typeof(SavableSettings)).Serialize(writer, Sample());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             SavableSettings back = ReadXml(writer.ToString());
 
-            // Decimals come back as double, dates to the second, and null data not at all.
+            // Dates come back to the second, and null data not at all.
             Assert.Equal(new[] { "s", "i", "u", "l", "ul", "d", "b", "m", "date", "DetailsViewModuleStyle", "nested", "plain" }, back.Keys);
-            Assert.Equal(new object[] { "text", 7, 7u, 8L, 9UL, 0.5, true, 1.25, new DateTime(2024, 3, 5, 10, 20, 30), 0 }, back.Values.Cast<object>().Take(10));
+            Assert.Equal(new object[] { "text", 7, 7u, 8L, 9UL, 0.5, true, 1.25m, new DateTime(2024, 3, 5, 10, 20, 30), 0 }, back.Values.Cast<object>().Take(10));
             AssertComplexValues(back);
+            Assert.Equal(1.25m, back.GetOrCreate<decimal>("m"));
+            var unserializable = new SavableSettings();
+            unserializable["map"] = new Dictionary<string, int>();
+            Assert.Throws<InvalidOperationException>(() => new XmlSerializer(typeof(SavableSettings)).Serialize(new StringWriter(), unserializable));
             var holder = new Root { Settings = back };
             Assert.Equal(1.25m, holder.GetSetting("m", 0m));
             Assert.Equal(1.25m, holder.GetOrCreateSetting("m", 0m));
@@ -133,6 +151,7 @@ namespace Tortevio.Savable.Tests
                 + "<i><k>DetailsViewModuleStyle</k><t>System.Int32</t><v>9</v></i>"
                 + "<i><k>Ratio</k><t>System.Double</t><v>0.5</v></i>"
                 + "<i><k>Plain</k><t>Tortevio.Savable.Tests.Plain</t><v><Plain><Name>p</Name></Plain></v></i>"
+                + "<i><k>Declared</k><t>Tortevio.Savable.Tests.Plain</t><v><Plain xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"><Name>q</Name></Plain></v></i>"
                 + "<i><k>FlashInfo</k><t>Tortevio.Flash.FlashInfo</t><v><FlashInfo><FormElements>a</FormElements></FlashInfo></v></i>"
                 + "<i><k>Gone</k><t>Other.Missing</t><v><Missing /></v></i>"
                 + "</SavableSettings>";
@@ -148,9 +167,9 @@ namespace Tortevio.Savable.Tests
                 SavableSettings.isUpgrading = false;
             }
 
-            Assert.Equal(new[] { "Title", "DetailsViewModuleStyle", "Ratio", "Plain", "Flash", "Gone" }, settings.Keys);
+            Assert.Equal(new[] { "Title", "DetailsViewModuleStyle", "Ratio", "Plain", "Declared", "Flash", "Gone" }, settings.Keys);
             Assert.Equal(new object[] { "Lobby", 0, 0.5 }, settings.Values.Cast<object>().Take(3));
-            Assert.Equal("p", ((Plain)settings["Plain"]).Name);
+            Assert.Equal(("p", "q"), (((Plain)settings["Plain"]).Name, ((Plain)settings["Declared"]).Name));
             Assert.Equal("<FlashInfo><FlashVars>a</FlashVars></FlashInfo>", settings["Flash"]);
             Assert.Null(settings["Gone"]);
             Assert.Equal(new object[] { "XMLHashtable.ReadXml: Unable to find type 'Other.Missing'." }, SavableSettings.GetUpgradeWarnings().Cast<object>());

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using Tortevio.Savable.Values;
+using Tortevio.Savable.Values.Extra;
 using Xunit;
 
 namespace Tortevio.Savable.Tests
@@ -22,6 +24,7 @@ namespace Tortevio.Savable.Tests
             values.Add(new Node { ID = 1, Name = "top", Value = "T", Children = { child } });
             values.Add(new Text { ID = 4, Name = "text", Value = "plain" });
             values.Add(new Text { ID = 5, Value = "nameless" });
+            values.Add(new Note { ID = 6, Name = "note", Value = "n" });
             return values;
         }
 
@@ -69,13 +72,16 @@ namespace Tortevio.Savable.Tests
                     break;
                 case "newtonsoft":
                     back = JsonConvert.DeserializeObject<SavableValues>(JsonConvert.SerializeObject(values));
+                    // A JSON null reads as no value and leaves the next element to be read.
+                    var withNull = JsonConvert.DeserializeObject<List<SavableValue>>("[null,{\"ID\":7,\"Type\":\"Text\"}]");
+                    Assert.Equal((null, 7L), (withNull[0], withNull[1].ID));
                     break;
                 default:
                     back = System.Text.Json.JsonSerializer.Deserialize<SavableValues>(System.Text.Json.JsonSerializer.Serialize(values));
                     break;
             }
 
-            Assert.Equal("1 top Node=T [2 child Node=C [3 leaf Node=L]]; 4 text Text=plain; 5  Text=nameless", Describe(back));
+            Assert.Equal("1 top Node=T [2 child Node=C [3 leaf Node=L]]; 4 text Text=plain; 5  Text=nameless; 6 note Note=n", Describe(back));
         }
 
         [Fact]

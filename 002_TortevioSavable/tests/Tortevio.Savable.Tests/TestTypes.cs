@@ -112,3 +112,20 @@ namespace Tortevio.Savable.Tests
         }
     }
 }
+
+namespace Tortevio.Savable.Values.Extra
+{
+    /// <summary>
+    /// A value type in a sub-namespace of the built-in values.
+    /// </summary>
+    public class Note : Text
+    {
+        public Note()
+        {
+        }
+
+        public Note(SavableValueSerialized serialized) : base(serialized)
+        {
+        }
+    }
+}
