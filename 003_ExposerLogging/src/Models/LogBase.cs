@@ -64,7 +64,7 @@ namespace Exposer.Logging.Models
             Dictionary<string, string> properties = new Dictionary<string, string>();
             // A 16-digit compact form running from year to hundredths of a second. Finer ticks are
             // dropped, so a round trip keeps only two fractional digits.
-            properties.Add("Date", this.Date.ToString("yyyyMMddHHmmssff"));
+            properties.Add("Date", this.Date.ToString("yyyyMMddHHmmssff", enCulture));
             properties.Add("Type", GetTypeString());
             // Stored as an int, while SetProperty reads it back with long.Parse.
             properties.Add("App", ((int)App).ToString());
@@ -114,7 +114,7 @@ namespace Exposer.Logging.Models
                 properties.Add("NetworkName", ((LogNetwork)this).NetworkName);
                 properties.Add("IP", ((LogNetwork)this).IP);
                 properties.Add("MAC", ((LogNetwork)this).MAC);
-                properties.Add("Strength", ((LogNetwork)this).Strength.ToString());
+                properties.Add("Strength", ((LogNetwork)this).Strength.ToString(enCulture));
                 properties.Add("MeasurementType", ((int)((LogNetwork)this).MeasurementType).ToString());
                 // Formatted with the fixed culture to match decimal.Parse in SetProperty.
                 properties.Add("Frequency", ((LogNetwork)this).Frequency.ToString(enCulture));

@@ -33,6 +33,9 @@ namespace Exposer.Logging.Serialization
         {
             LogBase log = null;
             string date = null;
+            // Values are read as the strings that were written, never as parsed dates.
+            var dateParseHandling = reader.DateParseHandling;
+            reader.DateParseHandling = DateParseHandling.None;
 
             while (reader.Read())
             {
@@ -55,6 +58,7 @@ namespace Exposer.Logging.Serialization
                         break;
                 }
             }
+            reader.DateParseHandling = dateParseHandling;
             // Date is held back and applied last, once the record exists, so where "Date" sits in
             // the object does not matter.
             log.SetProperty("Date", date);

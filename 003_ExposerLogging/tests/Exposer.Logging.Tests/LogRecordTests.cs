@@ -73,14 +73,18 @@ namespace Exposer.Logging.Tests
         [Fact]
         public void NewtonsoftWritesAndReadsAMixedList()
         {
-            // Decimals are written in one fixed culture, whatever the machine's.
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            // Decimals and negative numbers are written in one fixed culture, whatever the machine's.
+            CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
             List<LogBase> logs = Records();
 
             string json = JsonConvert.SerializeObject(logs);
 
             Assert.Contains("\"Frequency\":\"5.18\"", json);
+            Assert.Contains("\"Strength\":\"-55\"", json);
             AssertSameRecords(logs, JsonConvert.DeserializeObject<List<LogBase>>(json));
+            // Strings that look like ISO dates are read as they were written.
+            var iso = (LogInfo)JsonConvert.DeserializeObject<LogBase>("{\"Type\":\"info\",\"Date\":\"2024-03-05T10:20:30.45\",\"Info\":\"2024-03-05T10:20:30\"}");
+            Assert.Equal((When, "2024-03-05T10:20:30"), (iso.Date, iso.Info));
         }
 
         [Fact]

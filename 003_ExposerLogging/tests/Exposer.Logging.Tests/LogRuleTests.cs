@@ -101,6 +101,8 @@ namespace Exposer.Logging.Tests
 
             log.Date = new DateTime(2024, 3, 5, 10, 20, 30, 456);
             Assert.Equal("2024030510203045", log.GetProperties()["Date"]);
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            Assert.Equal("2024030510203045", log.GetProperties()["Date"]);
         }
 
         [Fact]
