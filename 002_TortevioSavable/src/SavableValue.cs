@@ -24,6 +24,15 @@ namespace Tortevio.Savable
         public abstract SavableValueSerialized Serialize();
 
         /// <summary>
+        /// Types right in the default namespace get their short name; the readers add the prefix
+        /// back for any name without a dot.
+        /// </summary>
+        internal static string GetTypeString(Type type)
+        {
+            return type.Namespace + "." == DefaultFieldNamespace ? type.ToString().Substring(DefaultFieldNamespace.Length) : type.ToString();
+        }
+
+        /// <summary>
         /// The type check is skipped when Type is null, and Activator then throws an
         /// ArgumentNullException. The type needs a constructor taking SavableValueSerialized.
         /// </summary>
@@ -82,9 +91,7 @@ namespace Tortevio.Savable
             writer.WritePropertyName("Name");
             writer.WriteValue(savableValue.Name);
             writer.WritePropertyName("Type");
-            // Types right in the default namespace are written by their short name; the readers add
-            // the prefix back for any name without a dot.
-            writer.WriteValue(savableValue.Type.Namespace + "." == SavableValue.DefaultFieldNamespace ? savableValue.Type.ToString().Substring(SavableValue.DefaultFieldNamespace.Length) : savableValue.Type.ToString());
+            writer.WriteValue(SavableValue.GetTypeString(savableValue.Type));
             if (!string.IsNullOrEmpty(savableValue.Value))
             {
                 writer.WritePropertyName("Value");
@@ -257,7 +264,7 @@ namespace Tortevio.Savable
             writer.WritePropertyName("Name");
             writer.WriteStringValue(serializedValue.Name);
             writer.WritePropertyName("Type");
-            writer.WriteStringValue(serializedValue.Type.Namespace + "." == SavableValue.DefaultFieldNamespace ? serializedValue.Type.ToString().Substring(SavableValue.DefaultFieldNamespace.Length) : serializedValue.Type.ToString());
+            writer.WriteStringValue(SavableValue.GetTypeString(serializedValue.Type));
             if (!string.IsNullOrEmpty(serializedValue.Value))
             {
                 writer.WritePropertyName("Value");

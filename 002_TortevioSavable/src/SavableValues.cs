@@ -164,7 +164,7 @@ namespace Tortevio.Savable
             writer.WriteAttributeString("Name", serializedValue.Name);
             // Writes built-in value types in short form, e.g. "Tortevio.Savable.Values.Text"
             // becomes "Text"; types in its sub-namespaces keep their full name.
-            writer.WriteAttributeString("Type", serializedValue.Type.Namespace + "." == SavableValue.DefaultFieldNamespace ? serializedValue.Type.ToString().Substring(SavableValue.DefaultFieldNamespace.Length) : serializedValue.Type.ToString());
+            writer.WriteAttributeString("Type", SavableValue.GetTypeString(serializedValue.Type));
 
             if (!string.IsNullOrEmpty(serializedValue.Value))
             {
