@@ -111,9 +111,9 @@ namespace Tortevio.Microservices
                 }
             }
             
-            IApplicationBuilder _builder = null;
+            IApplicationBuilder appBuilder = null;
             
-            IHostBuilder  VMHostBuilder = Host
+            IHostBuilder  hostBuilder = Host
                 .CreateDefaultBuilder(_args)
                 .UseConsoleLifetime()
                 .UseSerilog()
@@ -137,7 +137,7 @@ namespace Tortevio.Microservices
                         })
                         .Configure(app =>
                         {
-                            _builder       = app;
+                            appBuilder     = app;
                             
                             IWebHostEnvironment env    = app.ApplicationServices.GetRequiredService<IWebHostEnvironment>();
                             IConfiguration config = app.ApplicationServices.GetRequiredService<IConfiguration>();
@@ -170,12 +170,7 @@ namespace Tortevio.Microservices
 
                                 if (ServerCertificateSelector != null)
                                 {
-                                    httpsOptions.ServerCertificateSelector = (c, s) =>
-                                        {
-                                            X509Certificate2 cert = ServerCertificateSelector.Get(c, s);
-
-                                            return cert;
-                                        };
+                                    httpsOptions.ServerCertificateSelector = (c, s) => ServerCertificateSelector.Get(c, s);
                                 }    
                             });
 
@@ -190,34 +185,34 @@ namespace Tortevio.Microservices
                 });
             
             
-            IHost VmHost = VMHostBuilder.Build();
-            VmHost.Start();
+            IHost host = hostBuilder.Build();
+            host.Start();
             
             if (LogUrls)
             {
                 Console.WriteLine(" Urls:");
             
-                foreach (var urlAddress in VmHost.Services.GetRequiredService<Microsoft.AspNetCore.Hosting.Server.IServer>().Features.Get<Microsoft.AspNetCore.Hosting.Server.Features.IServerAddressesFeature>().Addresses)
+                foreach (var urlAddress in host.Services.GetRequiredService<Microsoft.AspNetCore.Hosting.Server.IServer>().Features.Get<Microsoft.AspNetCore.Hosting.Server.Features.IServerAddressesFeature>().Addresses)
                     Console.WriteLine("   "+urlAddress);
                 
                 Console.WriteLine("");
             }
             
-            if (PostLoadConfiguration != null && _builder != null)
+            if (PostLoadConfiguration != null && appBuilder != null)
             {
-                IWebHostEnvironment env    = _builder.ApplicationServices.GetRequiredService<IWebHostEnvironment>();
-                IConfiguration config = _builder.ApplicationServices.GetRequiredService<IConfiguration>();
+                IWebHostEnvironment env    = appBuilder.ApplicationServices.GetRequiredService<IWebHostEnvironment>();
+                IConfiguration config = appBuilder.ApplicationServices.GetRequiredService<IConfiguration>();
                 
-                PostLoadConfiguration(_builder, env, config);
+                PostLoadConfiguration(appBuilder, env, config);
             }
             
-            VmHost.WaitForShutdown();
+            host.WaitForShutdown();
 
             if (ServiceProvider != null)
                 ((IDisposable)ServiceProvider).Dispose();
             
-            if (VmHost != null)
-                VmHost.Dispose();
+            if (host != null)
+                host.Dispose();
         }
         
         
