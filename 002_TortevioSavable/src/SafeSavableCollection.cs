@@ -110,15 +110,13 @@ namespace Tortevio.Savable
         public virtual TCloneResult Clone(ISavable parent)
         {
             TCloneResult result = (TCloneResult)Activator.CreateInstance(typeof(TCloneResult));
-            using (var _enumerator = this.GetEnumerator())
-                while (_enumerator.MoveNext())
-                {
-                    ICloneable<T> item = (ICloneable<T>)(_enumerator.Current);
-                    var cloneitem = item?.Clone(result);
-                    if (cloneitem == null) continue;
-                    cloneitem.Parent = result;
-                    result.Add(cloneitem);
-                }
+            foreach (T item in this)
+            {
+                var cloneitem = item?.Clone(result);
+                if (cloneitem == null) continue;
+                cloneitem.Parent = result;
+                result.Add(cloneitem);
+            }
             result.Parent = parent;
             return result;
         }
@@ -154,7 +152,7 @@ namespace Tortevio.Savable
                 return true;
             }
         }
-        public IEnumerator<T> GetEnumerator() => (IEnumerator<T>)_storage.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => (IEnumerator)_storage.GetEnumerator();
+        public IEnumerator<T> GetEnumerator() => _storage.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => _storage.GetEnumerator();
     }
 }

@@ -65,15 +65,13 @@ namespace Tortevio.Savable
         public virtual TCloneResult Clone(ISavable parent)
         {
             TCloneResult result = (TCloneResult)Activator.CreateInstance(typeof(TCloneResult));
-            using (var _enumerator = this.GetEnumerator())
-                while (_enumerator.MoveNext())
-                {
-                    ICloneable<T> item = (ICloneable<T>)(_enumerator.Current);
-                    var citem = item?.Clone(result);
-                    if (citem == null) continue;
-                    citem.Parent = result;
-                    result.Add(citem);
-                }
+            foreach (T item in this)
+            {
+                var citem = item?.Clone(result);
+                if (citem == null) continue;
+                citem.Parent = result;
+                result.Add(citem);
+            }
             result.Parent = parent;
             return result;
         }
