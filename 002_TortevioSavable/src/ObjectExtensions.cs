@@ -23,8 +23,8 @@ namespace Tortevio.Savable
                 else
                 {
                     Type type = obj.GetType();
-                    var intface = type.GetInterfaces();
-                    if (intface.Where(i => i.IsGenericType).Any(i => i.GetGenericTypeDefinition() == typeof(ICloneable<>)))
+                    var interfaces = type.GetInterfaces();
+                    if (interfaces.Where(i => i.IsGenericType).Any(i => i.GetGenericTypeDefinition() == typeof(ICloneable<>)))
                     {
                         try
                         {
@@ -49,7 +49,7 @@ namespace Tortevio.Savable
                             throw new Exception("Error cloning " + sb.ToString(), e);
                         }
                     }
-                    else if (intface.Any(i=>i==typeof(ICloneable)))
+                    else if (interfaces.Any(i=>i==typeof(ICloneable)))
                     {
                         result = ((ICloneable)obj).Clone();
                     }
@@ -64,12 +64,11 @@ namespace Tortevio.Savable
         private static bool isObject(object oVariable)
         {
             if (oVariable == null) return false;
-            var oType=oVariable.GetType();
-            return isObject(ref oType);
+            return isObject(oVariable.GetType());
         }
-        private static bool isObject(ref Type oType)
+        private static bool isObject(Type oType)
         {
-            switch ((TypeCode)Type.GetTypeCode(oType))
+            switch (Type.GetTypeCode(oType))
             {
                 case TypeCode.Boolean:  return false;
                 case TypeCode.Char:     return false;

@@ -1,4 +1,3 @@
-using Tortevio.Savable;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -104,7 +103,7 @@ namespace Tortevio.Savable
                         foreach (ISavable child in (IEnumerable)lastobj)
                         {
                             if (objdef == null)
-                                objdef = ((ISavable)child).GetObjectLinkDef();
+                                objdef = child.GetObjectLinkDef();
                             if (objdef?.IDField == null) continue;
                             string childid = null;
                             if (objdef.IDField is FieldInfo)
@@ -113,7 +112,7 @@ namespace Tortevio.Savable
                                 childid = ((PropertyInfo)objdef.IDField).GetValue(child)?.ToString();
                             if (objectvaluestring == childid)
                             {
-                                obj = (ISavable)child;
+                                obj = child;
                                 break;
                             }
                         }
@@ -124,9 +123,8 @@ namespace Tortevio.Savable
                     }
                     else
                     {
-                        var field = lastobjdef.Fields.FirstOrDefault(f => f.Key == objecttypestring).Value
+                        ICustomAttributeProvider fieldinfo = lastobjdef.Fields.FirstOrDefault(f => f.Key == objecttypestring).Value
                             ?? lastobjdef.Fields.FirstOrDefault(f => f.Key == "-").Value;
-                        ICustomAttributeProvider fieldinfo = field as ICustomAttributeProvider;
                         if (fieldinfo == null) throw new Exception("Missing key " + objecttypestring);
                         if (fieldinfo is FieldInfo) obj = (ISavable)((FieldInfo)fieldinfo).GetValue(lastobj);
                         if (fieldinfo is PropertyInfo) obj = (ISavable)((PropertyInfo)fieldinfo).GetValue(lastobj);

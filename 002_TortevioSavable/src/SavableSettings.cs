@@ -87,14 +87,14 @@ namespace Tortevio.Savable
         {
             get
             {
-                SavableSetting result = (SavableSetting)this.FirstOrDefault(s => s.ID == Key);
+                SavableSetting result = this.FirstOrDefault(s => s.ID == Key);
                 return result?.Data;
             }
             // Replacing removes the old entry and appends a new one, so a replaced key moves to
             // the end of the list.
             set
             {
-                var setting = (SavableSetting)this.FirstOrDefault(s => s.ID == Key);
+                var setting = this.FirstOrDefault(s => s.ID == Key);
                 if (setting != null) this.Remove(setting);
                 Add(new SavableSetting() { ID = Key, Data = value });
             }

@@ -72,11 +72,9 @@ namespace Tortevio.Savable
         public override void WriteJson(JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer)
         {
             SavableValueSerialized savableValue = null;
-            SavableValue value2 = null;
             if (value is SavableValue)
             {
-                value2 = (SavableValue)value;
-                savableValue = value2.Serialize();
+                savableValue = ((SavableValue)value).Serialize();
             }
             // Accepts both values and their serialized form, because child entries arrive here
             // already serialized.
@@ -251,8 +249,7 @@ namespace Tortevio.Savable
 
         public override void Write(Utf8JsonWriter writer, SavableValue value, JsonSerializerOptions options)
         {
-            var value2 = (SavableValue)value;
-            var savableValue = value2.Serialize();
+            var savableValue = value.Serialize();
             Write(writer, savableValue, options);
         }
 
