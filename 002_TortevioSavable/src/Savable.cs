@@ -27,9 +27,9 @@ namespace Tortevio.Savable
         [System.Text.Json.Serialization.JsonIgnore]
         public ISavable Parent { get; set; }
         public bool ShouldSerializeParent() => false;
-        public virtual TTwo GetChild<TTwo>() where TTwo : ISavable
+        public virtual TChild GetChild<TChild>() where TChild : ISavable
         {
-            return default(TTwo);
+            return default(TChild);
         }
         public ISavable GetRoot()
         {

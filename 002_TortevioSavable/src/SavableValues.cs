@@ -124,7 +124,7 @@ namespace Tortevio.Savable
         {
             var typeName = reader.GetAttribute("Type");
             if (!typeName.Contains("."))
-                typeName = "Tortevio.Savable.Values." + typeName;
+                typeName = SavableValue.DefaultFieldNamespace + typeName;
 
             var serialized = new SavableValueSerialized();
 
