@@ -34,7 +34,7 @@ namespace Exposer.Logging.Models
         public override LogColor GetColor()
         {
             double fraction = 0;
-            if (TotalMemory > 0) fraction = (double)FreeMemory / (double)TotalMemory;
+            if (TotalMemory > 0) fraction = (double)FreeMemory / TotalMemory;
 
             if (fraction > 0.4) return LogColor.Good;
             else if (fraction >= 0.2) return LogColor.Warning;

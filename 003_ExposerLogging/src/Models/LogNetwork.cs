@@ -1,5 +1,4 @@
 using Exposer.Logging.Serialization;
-using Exposer.Logging.Models;
 using Newtonsoft.Json;
 
 namespace Exposer.Logging.Models
@@ -99,8 +98,7 @@ namespace Exposer.Logging.Models
         /// </summary>
         public override LogColor GetColor()
         {
-            var s = GetStrength();
-            switch (s)
+            switch (GetStrength())
             {
                 case WifiStrength.Excelent:
                     return LogColor.Good;

@@ -49,8 +49,7 @@ namespace Exposer.Logging.Serialization
 
         public override void Write(Utf8JsonWriter writer, LogBase value, JsonSerializerOptions options)
         {
-            var log = value;
-            var properties = log.GetProperties();
+            var properties = value.GetProperties();
 
             writer.WriteStartObject();
             foreach (string key in properties.Keys)
