@@ -198,8 +198,6 @@ namespace Tortevio.Savable
             string type = null;
             string value = null;
             object oValue = null;
-            string typeconst = null;
-            string assemblytype = null;
 
             r.MoveToContent();
             isEmpty = r.IsEmptyElement;
